@@ -51,6 +51,48 @@ namespace USBClipboard {
             }
         }
         
+        internal static string CantChangeLeftHalf {
+            get {
+                return ResourceManager.GetString("CantChangeLeftHalf", resourceCulture);
+            }
+        }
+        
+        internal static string CantChangeRightHalf {
+            get {
+                return ResourceManager.GetString("CantChangeRightHalf", resourceCulture);
+            }
+        }
+        
+        internal static string ChoiceNoEncryption {
+            get {
+                return ResourceManager.GetString("ChoiceNoEncryption", resourceCulture);
+            }
+        }
+        
+        internal static string ChoiceNoMaximum {
+            get {
+                return ResourceManager.GetString("ChoiceNoMaximum", resourceCulture);
+            }
+        }
+        
+        internal static string ChoiceShowBalloons {
+            get {
+                return ResourceManager.GetString("ChoiceShowBalloons", resourceCulture);
+            }
+        }
+        
+        internal static string ChoiceSingleKey {
+            get {
+                return ResourceManager.GetString("ChoiceSingleKey", resourceCulture);
+            }
+        }
+        
+        internal static string ConfirmButton {
+            get {
+                return ResourceManager.GetString("ConfirmButton", resourceCulture);
+            }
+        }
+        
         internal static string CopierError {
             get {
                 return ResourceManager.GetString("CopierError", resourceCulture);
@@ -129,6 +171,36 @@ namespace USBClipboard {
             }
         }
         
+        internal static string EncryptionPassword {
+            get {
+                return ResourceManager.GetString("EncryptionPassword", resourceCulture);
+            }
+        }
+        
+        internal static string EncryptionSelectTitle {
+            get {
+                return ResourceManager.GetString("EncryptionSelectTitle", resourceCulture);
+            }
+        }
+        
+        internal static string ExplainDefaultKey {
+            get {
+                return ResourceManager.GetString("ExplainDefaultKey", resourceCulture);
+            }
+        }
+        
+        internal static string ExplainMaximumCopySize {
+            get {
+                return ResourceManager.GetString("ExplainMaximumCopySize", resourceCulture);
+            }
+        }
+        
+        internal static string ExplainPassword {
+            get {
+                return ResourceManager.GetString("ExplainPassword", resourceCulture);
+            }
+        }
+        
         internal static string FormatNotSupported {
             get {
                 return ResourceManager.GetString("FormatNotSupported", resourceCulture);
@@ -156,6 +228,30 @@ namespace USBClipboard {
         internal static string IDKeyOK {
             get {
                 return ResourceManager.GetString("IDKeyOK", resourceCulture);
+            }
+        }
+        
+        internal static string MaximumCopySize {
+            get {
+                return ResourceManager.GetString("MaximumCopySize", resourceCulture);
+            }
+        }
+        
+        internal static string MaximumLargeAndSlow {
+            get {
+                return ResourceManager.GetString("MaximumLargeAndSlow", resourceCulture);
+            }
+        }
+        
+        internal static string MaximumTooLarge {
+            get {
+                return ResourceManager.GetString("MaximumTooLarge", resourceCulture);
+            }
+        }
+        
+        internal static string MaximumTooSmall {
+            get {
+                return ResourceManager.GetString("MaximumTooSmall", resourceCulture);
             }
         }
         
@@ -195,6 +291,18 @@ namespace USBClipboard {
             }
         }
         
+        internal static string NextButton {
+            get {
+                return ResourceManager.GetString("NextButton", resourceCulture);
+            }
+        }
+        
+        internal static string No {
+            get {
+                return ResourceManager.GetString("No", resourceCulture);
+            }
+        }
+        
         internal static string NoEncryptionKey {
             get {
                 return ResourceManager.GetString("NoEncryptionKey", resourceCulture);
@@ -228,6 +336,24 @@ namespace USBClipboard {
         internal static string NothingToCopy {
             get {
                 return ResourceManager.GetString("NothingToCopy", resourceCulture);
+            }
+        }
+        
+        internal static string OptionForPassword {
+            get {
+                return ResourceManager.GetString("OptionForPassword", resourceCulture);
+            }
+        }
+        
+        internal static string OptionsSubtitle {
+            get {
+                return ResourceManager.GetString("OptionsSubtitle", resourceCulture);
+            }
+        }
+        
+        internal static string OptionsTitle {
+            get {
+                return ResourceManager.GetString("OptionsTitle", resourceCulture);
             }
         }
         
@@ -447,6 +573,42 @@ namespace USBClipboard {
             }
         }
         
+        internal static string SummaryShowBalloons {
+            get {
+                return ResourceManager.GetString("SummaryShowBalloons", resourceCulture);
+            }
+        }
+        
+        internal static string SummarySubtitle {
+            get {
+                return ResourceManager.GetString("SummarySubtitle", resourceCulture);
+            }
+        }
+        
+        internal static string SummarySubtitleClick {
+            get {
+                return ResourceManager.GetString("SummarySubtitleClick", resourceCulture);
+            }
+        }
+        
+        internal static string SummaryTitle {
+            get {
+                return ResourceManager.GetString("SummaryTitle", resourceCulture);
+            }
+        }
+        
+        internal static string SummeryShareFormat {
+            get {
+                return ResourceManager.GetString("SummeryShareFormat", resourceCulture);
+            }
+        }
+        
+        internal static string ThisPCsKey {
+            get {
+                return ResourceManager.GetString("ThisPCsKey", resourceCulture);
+            }
+        }
+        
         internal static string TooLarge {
             get {
                 return ResourceManager.GetString("TooLarge", resourceCulture);
@@ -486,6 +648,12 @@ namespace USBClipboard {
         internal static string WriterError {
             get {
                 return ResourceManager.GetString("WriterError", resourceCulture);
+            }
+        }
+        
+        internal static string Yes {
+            get {
+                return ResourceManager.GetString("Yes", resourceCulture);
             }
         }
     }

@@ -319,7 +319,6 @@ namespace USBC_Wizard
             DefaultRadio.Hide();
             InfoLable.Hide();
             PasswordRadio.Hide();
-            CallerForm.InteriorTextPanel.Controls.Remove(PasswordRadio);
             PasswordText.Hide();
             ConfirmPasswordText.Hide();
             EnterPassLabel.Hide();
@@ -329,7 +328,6 @@ namespace USBC_Wizard
             PassMismatch.Hide();
             ConfirmPasswordText.Enabled = false;
             PasswordText.Enabled = false;
-            CallerForm.InteriorTextPanel.Controls.Remove(PassMismatch);
         }
 
         /// <summary>
