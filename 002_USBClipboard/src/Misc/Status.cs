@@ -177,7 +177,7 @@ namespace USBClipboard
                 TrayIcon.ShowBalloonTip(0);
             }
 
-            if (CallerForm.Config.ConfiguredEncryptionType == USBClipboard.Config.EncryptionType.ENCRYPTION_NONE)
+            if (CallerForm.Config.ConfiguredEncryptionType == Configuration.EncryptionType.CONFIGURATION_ENCRYPTION_NONE)
             {
                 CallerEncryptIcon.Image = (Image)USBC_BC_Application.Properties.Resources.NoKeysIcon.ToBitmap();
                 CallerEncryptIconTooltip.SetToolTip(CallerEncryptIcon, Strings.DataIsUnencrypted);
@@ -336,7 +336,7 @@ namespace USBClipboard
 		    // now run the application itself
 		    try
 		    {
-                System.Diagnostics.Process.Start(System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + @"\USBC-Config.exe");
+                System.Diagnostics.Process.Start(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), "USBC-Config.exe"));
 		    }
 		    catch (System.Exception)
 		    {
