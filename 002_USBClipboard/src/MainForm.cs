@@ -42,7 +42,7 @@ namespace USBClipboard
         private IDKey ThisPC;
         private IntPtr NextClipboardViewer = IntPtr.Zero;
         private String DevicePathName = "";
-        private String LastClipboard;
+        private bool JoiningChain;      // Joining the clipboard viewer chain tells of the clipboard: that is not a copy
         private volatile bool CancelRequest;
         private volatile bool OverrideRequest;
 
@@ -54,9 +54,9 @@ namespace USBClipboard
             Text = Strings.WindowCaption;
             Icon = USBC_BC_Application.Properties.Resources.USBClipboardIcon;
             FormBorderStyle = FormBorderStyle.FixedToolWindow;
-            ClientSize = new Size(328, 70);
-            StatusBar.SetBounds(8, 8, 280, 24);
-            EncryptionIcon.SetBounds(296, 8, 24, 24);
+            ClientSize = new Size(520, 70);
+            StatusBar.SetBounds(8, 8, 472, 24);
+            EncryptionIcon.SetBounds(488, 8, 24, 24);
             EncryptionIcon.SizeMode = PictureBoxSizeMode.Zoom;
             CancelButton.SetBounds(8, 38, 90, 24);
             CancelButton.Text = Strings.Cancel;
@@ -74,7 +74,7 @@ namespace USBClipboard
             DebugLogEvents = new EventWriter(Path.Combine(LogFolder, "USBC-Copier-Debug.log"));
             ThisPC = MakeThisPC();
             USBDevice = new USBClipboardDeviceInterface(ref DebugLogEvents);
-            USBDevice.Open(CopierStatus.RedrawProgress, CopierStatus.UpdateProgressValue, CopierStatus.SetProgressRange, CopyCancelled);
+            USBDevice.Open(DrawProgress, CopierStatus.UpdateProgressValue, CopierStatus.SetProgressRange, CopyCancelled);
             Copier = new USBCopier(this, USBDevice, UserLogEvents, DebugLogEvents);
         }
 
@@ -125,7 +125,7 @@ namespace USBClipboard
             base.OnLoad(EvArgs);
             CopierStatus.SetGraphics(StatusBar.CreateGraphics());
             CopierStatus.Message(Strings.StartupStatus);
-            RememberClipboard();
+            JoiningChain = true;
             NextClipboardViewer = User32.SetClipboardViewer(Handle);
             DeviceAttached();
         }
@@ -155,40 +155,16 @@ namespace USBClipboard
             CopierStatus.Message(Strings.DeviceDetached, Status.ErrorStatus, Status.ErrorType.ERROR_WARNING);
         }
 
-        /// <summary>
-        /// The clipboard's supported formats and their contents, to tell a new clipboard from the last one sent or received
-        /// </summary>
-        private static String ClipboardText()
-        {
-            IDataObject Data = Clipboard.GetDataObject();
-            String Text = "";
-            if (Data != null)
-            {
-                foreach (String Format in Data.GetFormats(false))
-                {
-                    if (ClipboardFormatHandler.IsSupportedType(Format, true))
-                    {
-                        Text += Format + ":" + Data.GetData(Format) + "\0";
-                    }
-                }
-            }
-            return Text;
-        }
-
-        /// <summary>
-        /// Remember the clipboard as sent or received, so that its change is not sent back
-        /// </summary>
-        public void RememberClipboard()
-        {
-            LastClipboard = ClipboardText();
-        }
-
         protected override void WndProc(ref Message Msg)
         {
             switch (Msg.Msg)
             {
                 case WM_DRAWCLIPBOARD:
-                    if (USBDevice.IsDeviceAvailable() && !ThreadSignals.DoPaste && ClipboardText() != LastClipboard)
+                    if (JoiningChain)
+                    {
+                        JoiningChain = false;
+                    }
+                    else if (USBDevice.IsDeviceAvailable())
                     {
                         ThreadSignals.DoCopy = true;
                     }
@@ -250,6 +226,15 @@ namespace USBClipboard
             }
             CopierStatus.ClearTray();
             base.OnFormClosing(EvArgs);
+        }
+
+        /// <summary>
+        /// Redraw the progress of a transfer, which runs on the window's thread, and let the window answer the user meanwhile
+        /// </summary>
+        private void DrawProgress()
+        {
+            CopierStatus.RedrawProgress();
+            Application.DoEvents();
         }
 
         private void OnCancel(object Sender, EventArgs EvArgs)

@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using System.Windows.Forms;
 
 namespace USBClipboard
 {
     /// <summary>
     /// The copier's threads while the device is open. The interrupt thread reads the device's messages, turns them
     /// into signals and answers other PCs' requests for this PC's name and key at once; the worker thread registers
-    /// this PC, learns the other PCs, and sends and receives the clipboard.
+    /// this PC, learns the other PCs, and has the clipboard sent and received on the window's thread, the one
+    /// thread that touches the clipboard.
     /// </summary>
     class NOBBackgroundThread
     {
@@ -19,10 +21,11 @@ namespace USBClipboard
         private IDKey ThisPC;
         private EventWriter UserLogEvents;
         private EventWriter DebugLogEvents;
-        private List<IDKey> KnownPCs = new List<IDKey>();
+        internal List<IDKey> KnownPCs = new List<IDKey>();     // The other PCs, as the scans found them
         private Thread InterruptThread;
         private Thread WorkerThread;
         private volatile bool Running;
+        private String LastClipboard;       // The clipboard as last sent or received
 
         /// <summary>
         /// Constructor
@@ -150,6 +153,26 @@ namespace USBClipboard
         }
 
         /// <summary>
+        /// The contents of the clipboard's formats that are sent, to tell a new clipboard from the last one sent or received
+        /// </summary>
+        private static String ClipboardText()
+        {
+            IDataObject Data = Clipboard.GetDataObject();
+            String Text = "";
+            if (Data != null)
+            {
+                foreach (String Format in Data.GetFormats(false))
+                {
+                    if (ClipboardFormatHandler.IsSupportedType(Format, true))
+                    {
+                        Text += Format + ":" + Data.GetData(Format) + "\0";
+                    }
+                }
+            }
+            return Text;
+        }
+
+        /// <summary>
         /// Keep the PCs a scan found, in place of those with the same ID, and tell the user
         /// </summary>
         private void AddPCs(List<IDKey> Found, String ErrorMessage, int ErrorCount)
@@ -181,29 +204,60 @@ namespace USBClipboard
                 String ErrorMessage = "";
                 AddPCs(USBDevice.ScanID(ID, ref ErrorCount, ref ErrorMessage, false), ErrorMessage, ErrorCount);
             }
+            IDKey Sender = FindPC(ID);
             bool AlertUser = false;
-            String Result = Copier.ReceiveClipboard(FindPC(ID), ref AlertUser);
-            if (!AlertUser)
+            String Result = "";
+            CallerForm.Invoke((MethodInvoker)delegate
             {
-                CallerForm.RememberClipboard();
-            }
+                Result = Copier.ReceiveClipboard(Sender, ref AlertUser);
+                try
+                {
+                    LastClipboard = AlertUser ? LastClipboard : ClipboardText();
+                }
+                catch (Exception)
+                {
+                    // The clipboard as received could not be read back: its change is sent back
+                }
+            });
             CallerForm.ThreadSignals.DoPaste = false;
             Report(Result, AlertUser);
         }
 
         /// <summary>
-        /// Send this PC's clipboard, encrypted with this PC's key
+        /// Send this PC's clipboard, encrypted with this PC's key, unless the copier put it there by receiving
+        /// or it was sent already (nothing that is sent is there to compare: try, to tell the user)
         /// </summary>
         private void Send()
         {
-            CallerForm.ThreadSignals.DoCopy = false;
             bool AlertUser = false;
-            String Result = Copier.SendClipboard(ThisPC, ref AlertUser);
-            USBDevice.ResetIOState();
-            if (!AlertUser)
+            String Result = null;
+            CallerForm.Invoke((MethodInvoker)delegate
             {
-                CallerForm.RememberClipboard();
+                try
+                {
+                    String Text = ClipboardText();
+                    if (Text.Length == 0 || Text != LastClipboard)
+                    {
+                        Result = Copier.SendClipboard(ThisPC, ref AlertUser);
+                        if (!AlertUser)
+                        {
+                            LastClipboard = Text;
+                        }
+                    }
+                }
+                catch (Exception E)
+                {
+                    // The clipboard could not be read
+                    Result = Strings.CopierError + ": " + E.Message;
+                    AlertUser = true;
+                }
+            });
+            CallerForm.ThreadSignals.DoCopy = false;
+            if (Result == null)
+            {
+                return;
             }
+            USBDevice.ResetIOState();
             CallerForm.AllowOverride(Result.StartsWith(Strings.TooLarge));
             CallerForm.AllowCancel(false);
             CallerForm.ClearCancelRequest();
