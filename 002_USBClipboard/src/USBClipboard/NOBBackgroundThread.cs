@@ -212,7 +212,10 @@ namespace USBClipboard
                 Result = Copier.ReceiveClipboard(Sender, ref AlertUser);
                 try
                 {
-                    LastClipboard = AlertUser ? LastClipboard : ClipboardText();
+                    if (!AlertUser)
+                    {
+                        LastClipboard = ClipboardText();
+                    }
                 }
                 catch (Exception)
                 {
@@ -225,7 +228,7 @@ namespace USBClipboard
 
         /// <summary>
         /// Send this PC's clipboard, encrypted with this PC's key, unless the copier put it there by receiving
-        /// or it was sent already (nothing that is sent is there to compare: try, to tell the user)
+        /// or it was sent already (a clipboard with no format that is sent is always tried, so that the user is told)
         /// </summary>
         private void Send()
         {
