@@ -54,9 +54,10 @@ def control_out(pc, request, data):
         pc.control_in.clear()
         waiting[:] = [entry for entry in waiting if entry[0] is not pc]
     elif request == SET_ID and len(data) == SIZE_ID:
+        if pc.id is None:                                   # Announced once, when the PC registers on connecting
+            for other in others(pc):
+                other.interrupt += bytes([SET_ID]) + bytes(data)
         pc.id = bytes(data)
-        for other in others(pc):
-            other.interrupt += bytes([SET_ID]) + pc.id
     elif request == GET_LIST:
         ids = b"".join(other.id for other in others(pc))
         pc.control_in[GET_LIST] = ids

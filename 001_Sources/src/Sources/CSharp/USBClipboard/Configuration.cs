@@ -164,6 +164,10 @@ namespace USBClipboard
                 // Save the encryption type
                 Key.SetValue(RegEncryptionType, (int)ConfiguredEncryptionType, RegistryValueKind.DWord);
             }
+            if (Key == null && !RegistryAccess.CreateKey(false, "", ref Key))
+            {
+                return false;
+            }
 
             // Set Maximum Transfer size, a long converted to an array of 8 bytes
             // Putting bytes in little endian format - the least significant byte is stored in the set's lowest index
