@@ -46,6 +46,12 @@ namespace USBClipboard.Tests
             Form.CopierStatus.UpdateProgressValue(1500, 0, true);
             Assert.Equal(1500, Progress.Maximum);
             Assert.Equal(1500, Form.CopierStatus.GetProgress());
+
+            // a rate that drops to zero while the copy runs
+            Form.CopierStatus.UpdateProgressValue(600, 100, true);
+            Form.CopierStatus.UpdateProgressValue(700, 0, true);
+            Form.CopierStatus.RedrawProgress();
+            Assert.Equal(700, Progress.Value);
         }
 
         [Fact]

@@ -42,8 +42,8 @@ namespace USBClipboard
         /// <returns>Returns false if no error occurred, otherwise returns TRUE.</returns>
         public override bool SetClipboard(ref MemoryStream Stream, ref IDataObject ClipboardData)
         {
-            string Temp = Encoding.Unicode.GetString(Stream.ToArray());            
-            ClipboardData.SetData(DataFormats.UnicodeText, Temp);
+            string Temp = Encoding.Default.GetString(Stream.ToArray());
+            ClipboardData.SetData(Name, Temp);
             return false;
         }
         #endregion

@@ -160,7 +160,7 @@ namespace USBClipboard
             }
             if (Breakout == false)
             {
-                return A;
+                return A.Substring(0, A.LastIndexOf('\\')) + "\\";
             }
             if (Index == A.Length)
             {
@@ -184,7 +184,7 @@ namespace USBClipboard
                 // For each file in the base directory.
                 foreach (string NextDirectory in Directory.GetDirectories(FileName))
                 {
-                    AddFileToBuffer(NextDirectory, Path);
+                    Status &= AddFileToBuffer(NextDirectory, Path);
                 }
                 foreach (string NextFile in Directory.GetFiles(FileName))
                 {
@@ -214,6 +214,10 @@ namespace USBClipboard
 
             FileStream TheFile;
             byte[] TempBuffer = new byte[0];
+
+            // The name is sent with one byte a character.
+            if (Array.Exists(FileNameArray, Character => Character > 255))
+                return false;
 
             try
             {
@@ -403,6 +407,9 @@ namespace USBClipboard
             int FirstSlash = 0;
             int SecondSlash = 0;
             bool LastAdded = false;
+
+            if (!Path.GetFullPath(DirectoryName + "\\" + FileName).StartsWith(Path.GetFullPath(DirectoryName + "\\"), StringComparison.Ordinal))
+                throw new IOException("The file name " + FileName + " leads out of the temporary directory.");
 
             do
             {

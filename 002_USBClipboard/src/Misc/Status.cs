@@ -295,7 +295,7 @@ namespace USBClipboard
 			    string TextCopy = StatusText;
 			    if ((ValueNow > 0) && (ValueNow < ProgressEnd))
 			    {
-				    if (TimeShown)
+				    if (TimeShown && RateNow != 0)
 				    {
 					    long timetogo = (this.ProgressEnd - ValueNow) / RateNow;
 					    long Change = timetogo - TimeToGo;

@@ -679,6 +679,9 @@ namespace USBClipboard
 					catch (Exception e)
 					{
 						DBGMsg = e.ToString();
+						DebugLogEvents.Write(DBGMsg);
+						USBDevice.ChangeState(USBClipboardDeviceInterface.State.IDLE, "ReceiveClipboard - setting the clipboard failed.");
+						return Strings.RecvDataFailedWithSize + Misc.FormatWithMultipliers(FormatLength, true, false) + Strings.RecvDataFailedSize;
 					}
 				}
 				USBDevice.ChangeState(USBClipboardDeviceInterface.State.IDLE, "ReceiveClipboard - clipboard received and copied." );

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using System.Text;
+using System.Runtime.InteropServices;
 
 using Outlook = Microsoft.Office.Interop.Outlook;
 
@@ -71,12 +72,12 @@ namespace USBClipboard
 				FileNames[i] = Entry.Substring(0, End);
 			}
 
-			// ok, try our luck with MS Outlook
-			Outlook.Application  App = new Outlook.Application();
-			Outlook.Explorer     Explorer = (Outlook.Explorer) App.ActiveExplorer();
-
 			try
 			{
+				// ok, try our luck with MS Outlook, if it runs
+				Outlook.Application  App = (Outlook.Application) Marshal.GetActiveObject("Outlook.Application");
+				Outlook.Explorer     Explorer = (Outlook.Explorer) App.ActiveExplorer();
+
 				// can happen if we are in a minimized inspector window
 				if( Explorer.Selection.Count > 0 )
 				{
@@ -90,13 +91,16 @@ namespace USBClipboard
 							return new byte[] {};
 						}
 
-						// save attachments
+						// save the attachments that were copied
 						for( int i = 1; i <= MailItem.Attachments.Count; i++ )
 						{
+							int Index = Array.IndexOf(FileNames, Path.GetFileName(MailItem.Attachments[i].FileName));
+							if( Index < 0 ) continue;
+
 							// to a temporary directory we have full rights!
 							string Filename = GetTempDirectory() + Path.GetFileName(MailItem.Attachments[i].FileName);
 							MailItem.Attachments[i].SaveAsFile(Filename);
-							FileNames[i - 1] = Filename;
+							FileNames[Index] = Filename;
 						}
 					}
 				}
@@ -105,6 +109,9 @@ namespace USBClipboard
 			{
 				LogEvents.Write("[FileGroupDescriptor handler] Failed to copy a file from Outlook :" + e + ".");
 			}
+
+			// only the attachments saved to the temporary directory can be read
+			if( Array.Exists(FileNames, FileName => !FileName.StartsWith(GetTempDirectory())) ) return new byte[] {};
 
 			// generic answer
 			bool Result = true;
