@@ -86,12 +86,12 @@ namespace USBClipboard
 
             do
             {
-                if (n < modulus)
+                if (n < 1000)
                 {
                     isFirst = true;
                 }
                 s = FormatWithCommas(n % 1000, isFirst, isLast) + s;
-                n = n / modulus;
+                n = n / 1000;
                 isLast = false;
             }
             while (n > 0);
@@ -247,7 +247,8 @@ namespace USBClipboard
             OperatingSystem OS = Environment.OSVersion;
             Version OS_XP1 = new Version(5, 1);
             Version OS_XP2 = new Version(5, 2);
-            return (OS.Version == OS_XP1 || OS.Version == OS_XP2);
+            Version OSVersion = new Version(OS.Version.Major, OS.Version.Minor);
+            return (OSVersion == OS_XP1 || OSVersion == OS_XP2);
         }
 
         public static bool IsVista()

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -92,6 +93,7 @@ namespace USBClipboard.Tests
                 Form.NextButton.PerformClick();
                 Assert.Equal(Strings.OptionsTitle, Form.TitleLabel.Text);
                 Assert.Equal("200 k", Form.InteriorTextPanel.Controls.OfType<GroupBox>().Last().Controls.OfType<TextBox>().Single().Text);
+                Assert.Equal("1,010 Ki", Misc.FormatWithMultipliers(1010 * 1024, true, true));
 
                 ((CheckBox)FindText(Form, Strings.ChoiceShowBalloons)).Checked = true;
                 Form.NextButton.PerformClick();
@@ -108,7 +110,48 @@ namespace USBClipboard.Tests
                 Form.BackButton.PerformClick();
                 Assert.Equal(Strings.EncryptionPassword, Form.TitleLabel.Text);
                 Assert.True(((RadioButton)Find(Form, "PasswordRadio")).Checked);
+                Assert.True(Find(Form, "PasswordText").Enabled && Find(Form, "ConfirmPasswordText").Enabled);
                 Assert.False(Form.BackButton.Enabled);
+            }
+        }
+
+        /// <summary>
+        /// The options page's slider, painted and moved by the mouse as the window does it
+        /// </summary>
+        private class Slider : CustomTrackBar
+        {
+            public Slider(MainForm Caller) : base(Caller)
+            {
+                Size = new Size(345, 30);
+                TrackMargin = 10;
+                Minimum = 30;
+                Maximum = 70;
+                Value = 53;
+                using (Bitmap Image = new Bitmap(Width, Height))
+                using (Graphics Canvas = Graphics.FromImage(Image))
+                {
+                    OnPaint(new PaintEventArgs(Canvas, ClientRectangle));
+                }
+            }
+
+            public void Drag(int FromX, int ToX)
+            {
+                OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, FromX, 8, 0));
+                OnMouseMove(new MouseEventArgs(MouseButtons.Left, 1, ToX, 8, 0));
+                OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, ToX, 8, 0));
+            }
+        }
+
+        [Fact]
+        public void SliderFollowsTheMouseFromWhereItIsGrabbed()
+        {
+            using (MainForm Form = new MainForm())
+            {
+                Slider Bar = new Slider(Form);
+                Bar.Drag(200, 200);
+                Assert.Equal(53, Bar.Value);
+                Bar.Drag(200, 123);
+                Assert.Equal(43, Bar.Value);
             }
         }
 

@@ -485,13 +485,13 @@ namespace USBClipboard
 
                 if (TrackerOrientation == Orientation.Horizontal)
                 {
-                    Range = Width - TrackMargin * 2;
-                    SliderPos = P.X + m_MousePosInSlider;
+                    Range = Width - TrackMargin * 2 - SliderSize.Width;
+                    SliderPos = P.X - m_MousePosInSlider;
                 }
                 else
                 {
-                    Range = Height - TrackMargin * 2;
-                    SliderPos = (Height - P.Y) + m_MousePosInSlider;
+                    Range = Height - TrackMargin * 2 - SliderSize.Height;
+                    SliderPos = (Height - P.Y) + m_MousePosInSlider - SliderSize.Height;
                 }
 
                 if (SliderPos >= TrackMargin + Range)

@@ -355,6 +355,8 @@ namespace USBC_Wizard
             EnterPassLabel.Show();
             ConfirmPassLabel.Show();
             InfoLable.Show();
+            // Enable the password entry and Next again as the chosen radio button sets them
+            PasswordRadio_Changed(PasswordRadio, EventArgs.Empty);
         }
     }
 }
