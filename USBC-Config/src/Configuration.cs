@@ -302,7 +302,7 @@ namespace USBClipboard
         /// Should formatted text be shared or not?
        /// </summary>
        /// <returns>true if yes, false otherwise</returns>
-        public bool ShareFormatalogwithText()
+        public bool ShareFormatWithText()
         {
             return ShareFormatText;
         }

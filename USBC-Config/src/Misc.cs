@@ -11,7 +11,7 @@ namespace USBClipboard
 {
     class Misc
     {
-        public static bool AskAndTeminateCopierProcess(String Caption)
+        public static bool AskAndTerminateCopierProcess(String Caption)
         {
             int USBCopiers = 0;
             Process ThisProcess = Process.GetCurrentProcess();

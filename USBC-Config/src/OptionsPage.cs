@@ -10,12 +10,12 @@ namespace USBClipboard
         private Label MaximumSizeWarningLabel;
         private Label MaximumSizeHelpLabel;
         private Label FeatureWarning;
-        private GroupBox RadioGroup;
+        private GroupBox MaximumSizeGroup;
         private TextBox MaximumSize;
         private CheckBox ShowBalloons;
 
         // @Options page.
-        private CheckBox SuppotFormatText;
+        private CheckBox SupportFormatText;
         private CustomTrackBar MaximumSizeSlider;
         private Label SizeWarning;
 
@@ -25,15 +25,15 @@ namespace USBClipboard
             DrawBasePage();
 
             // @Options page group for the maximum copy size.
-            RadioGroup = new GroupBox();
-            RadioGroup.Text = Strings.MaximumCopySize;
-            RadioGroup.Font = new Font(CallerForm.FontName, CallerForm.FontSizeSmall, FontStyle.Regular);
-            RadioGroup.ForeColor = CallerForm.MainPanelText;
-            RadioGroup.Location = new Point(25, 0);
-            RadioGroup.Size = new Size(442, 200);
-            RadioGroup.FlatStyle = FlatStyle.Flat;
-            RadioGroup.BackColor = CallerForm.MainPanelBack;
-            RadioGroup.Paint += CallerForm.PaintTitledGroupBox;
+            MaximumSizeGroup = new GroupBox();
+            MaximumSizeGroup.Text = Strings.MaximumCopySize;
+            MaximumSizeGroup.Font = new Font(CallerForm.FontName, CallerForm.FontSizeSmall, FontStyle.Regular);
+            MaximumSizeGroup.ForeColor = CallerForm.MainPanelText;
+            MaximumSizeGroup.Location = new Point(25, 0);
+            MaximumSizeGroup.Size = new Size(442, 200);
+            MaximumSizeGroup.FlatStyle = FlatStyle.Flat;
+            MaximumSizeGroup.BackColor = CallerForm.MainPanelBack;
+            MaximumSizeGroup.Paint += CallerForm.PaintTitledGroupBox;
 
             MaximumSizeHelpLabel = new Label();
             MaximumSizeHelpLabel.Name = "MaximumSizeHelpLabel";
@@ -98,12 +98,12 @@ namespace USBClipboard
             MaximumSizeSlider.Visible = true;
             MaximumSizeSlider.Show();
 
-            RadioGroup.Controls.Add(MaximumSize);
-            RadioGroup.Controls.Add(MaximumSizeSlider);
-            RadioGroup.Controls.Add(MaximumSizeWarningLabel);
-            RadioGroup.Controls.Add(MaximumSizeHelpLabel);
-            RadioGroup.Controls.Add(FeatureWarning);
-            CallerForm.InteriorTextPanel.Controls.Add(RadioGroup);
+            MaximumSizeGroup.Controls.Add(MaximumSize);
+            MaximumSizeGroup.Controls.Add(MaximumSizeSlider);
+            MaximumSizeGroup.Controls.Add(MaximumSizeWarningLabel);
+            MaximumSizeGroup.Controls.Add(MaximumSizeHelpLabel);
+            MaximumSizeGroup.Controls.Add(FeatureWarning);
+            CallerForm.InteriorTextPanel.Controls.Add(MaximumSizeGroup);
 
             // @Options page options for balloons and text formatting.
             ShowBalloons = new CheckBox();
@@ -116,16 +116,16 @@ namespace USBClipboard
             ShowBalloons.Show();
             CallerForm.InteriorTextPanel.Controls.Add(ShowBalloons);
 
-            SuppotFormatText = new CheckBox();
-            SuppotFormatText = new CheckBox();
-            SuppotFormatText.Text = "Include text formatting\n(HTML, RTF)";
-            SuppotFormatText.Font = new Font(CallerForm.FontName, CallerForm.FontSizeSmall, FontStyle.Regular);
-            SuppotFormatText.ForeColor = CallerForm.MainPanelText;
-            SuppotFormatText.Location = new Point(35, 220);
-            SuppotFormatText.AutoSize = true;
-            SuppotFormatText.Visible = true;
-            SuppotFormatText.Show();
-            CallerForm.InteriorTextPanel.Controls.Add(SuppotFormatText);
+            SupportFormatText = new CheckBox();
+            SupportFormatText = new CheckBox();
+            SupportFormatText.Text = "Include text formatting\n(HTML, RTF)";
+            SupportFormatText.Font = new Font(CallerForm.FontName, CallerForm.FontSizeSmall, FontStyle.Regular);
+            SupportFormatText.ForeColor = CallerForm.MainPanelText;
+            SupportFormatText.Location = new Point(35, 220);
+            SupportFormatText.AutoSize = true;
+            SupportFormatText.Visible = true;
+            SupportFormatText.Show();
+            CallerForm.InteriorTextPanel.Controls.Add(SupportFormatText);
 
 
             SizeWarning = new Label();
@@ -169,7 +169,7 @@ namespace USBClipboard
             DisplaySlider();
 
             ShowBalloons.Checked = CallerForm.Config.UseBalloonMessages;
-            SuppotFormatText.Checked = CallerForm.Config.ShareFormatText;
+            SupportFormatText.Checked = CallerForm.Config.ShareFormatText;
         }
 
         public override string Name() { return "Options"; }
@@ -196,7 +196,7 @@ namespace USBClipboard
         {
             // Undraw the base page and unset extra controls
             CallerForm.Config.UseBalloonMessages = ShowBalloons.Checked;
-            CallerForm.Config.ShareFormatText = SuppotFormatText.Checked;
+            CallerForm.Config.ShareFormatText = SupportFormatText.Checked;
 
             String MaximumSizeText = MaximumSize.Text;
             long MaximumSizeValue = 0;
@@ -214,12 +214,12 @@ namespace USBClipboard
             }
             CallerForm.Config.CopySizeMaximum = MaximumSizeValue;
             
-            RadioGroup.Hide();
+            MaximumSizeGroup.Hide();
             MaximumSize.Hide();
             MaximumSizeSlider.Hide() ;
             MaximumSizeWarningLabel.Hide();
             ShowBalloons.Hide();
-            SuppotFormatText.Hide();
+            SupportFormatText.Hide();
             SizeWarning.Hide();
         }
 
@@ -227,12 +227,12 @@ namespace USBClipboard
         {
             // Redraw the base page and set extra controls
             DrawBasePage();
-            RadioGroup.Show();
+            MaximumSizeGroup.Show();
             MaximumSize.Show();
             MaximumSizeSlider.Show();
             MaximumSizeWarningLabel.Show();
             ShowBalloons.Show();
-            SuppotFormatText.Show();
+            SupportFormatText.Show();
             SizeWarning.Show();
         }
 
@@ -314,9 +314,9 @@ namespace USBClipboard
         {
             DisplaySlider();
             MaximumSizeSlider.Invalidate();
-            RadioGroup.Invalidate();
+            MaximumSizeGroup.Invalidate();
             MaximumSizeSlider.Refresh();
-            RadioGroup.Refresh();
+            MaximumSizeGroup.Refresh();
         }
         private void EnableSlider(bool Enable)
         {

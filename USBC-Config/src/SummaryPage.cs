@@ -90,7 +90,7 @@ namespace USBClipboard
             CallerForm.InteriorTextPanel.Controls.Add(ShowBalloons);
             
             ShareFormatLabel = new Label();
-            ShareFormatLabel.Text = Strings.SummeryShareFormat;
+            ShareFormatLabel.Text = Strings.SummaryShareFormat;
             ShareFormatLabel.Font = new Font(CallerForm.FontName, CallerForm.FontSizeSmall, FontStyle.Regular);
             ShareFormatLabel.ForeColor = CallerForm.MainPanelText;
             ShareFormatLabel.Location = new Point(25, 103);
@@ -156,7 +156,7 @@ namespace USBClipboard
             }
 
             ShowBalloons.Text = CallerForm.Config.UseBalloons() ? Strings.Yes : Strings.No;
-            ShareFormat.Text = CallerForm.Config.ShareFormatalogwithText() ? Strings.Yes : Strings.No;
+            ShareFormat.Text = CallerForm.Config.ShareFormatWithText() ? Strings.Yes : Strings.No;
         }
         public override string Name() { return "Summary"; }
         public override void DrawBasePage()
@@ -222,7 +222,7 @@ namespace USBClipboard
             }
 
             ShowBalloons.Text = CallerForm.Config.UseBalloons() ? Strings.Yes : Strings.No;
-            ShareFormat.Text = CallerForm.Config.ShareFormatalogwithText() ? Strings.Yes : Strings.No;
+            ShareFormat.Text = CallerForm.Config.ShareFormatWithText() ? Strings.Yes : Strings.No;
          }
         private void OnClicked(Object Sender, EventArgs E)
         {

@@ -275,9 +275,9 @@ namespace USBClipboard
 		/// 
 		/// </summary>
 		/// <returns></returns>
-		public bool ShareFormatalogwithText()
+		public bool ShareFormatWithText()
 		{
 			return ShareFormatText;
-		}   // ShareFormatalogwithText()
+		}   // ShareFormatWithText()
 	}   // Configuration
 }   // namespace USBClipboard

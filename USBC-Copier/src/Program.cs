@@ -13,7 +13,7 @@ namespace USBClipboard
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            if (Misc.AskAndTeminateCopierProcess(Strings.WindowCaption))
+            if (Misc.AskAndTerminateCopierProcess(Strings.WindowCaption))
             {
                 Application.Run(new MainForm());
             }

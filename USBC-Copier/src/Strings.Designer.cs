@@ -573,6 +573,12 @@ namespace USBClipboard {
             }
         }
         
+        internal static string SummaryShareFormat {
+            get {
+                return ResourceManager.GetString("SummaryShareFormat", resourceCulture);
+            }
+        }
+        
         internal static string SummaryShowBalloons {
             get {
                 return ResourceManager.GetString("SummaryShowBalloons", resourceCulture);
@@ -594,12 +600,6 @@ namespace USBClipboard {
         internal static string SummaryTitle {
             get {
                 return ResourceManager.GetString("SummaryTitle", resourceCulture);
-            }
-        }
-        
-        internal static string SummeryShareFormat {
-            get {
-                return ResourceManager.GetString("SummeryShareFormat", resourceCulture);
             }
         }
         

@@ -438,7 +438,7 @@ namespace USBClipboard
 			AlertUser = true;
 			Byte[] RecvData;
 			Byte[] IV = new Byte[Encryption.GetBlockSize()];
-			UInt32 FormatLength = 0;
+			UInt32 BytesReceived = 0;
 			UInt32 DataLength = 0;
 			UInt32 SizeToRead = 0;
 			Boolean Result = false;
@@ -472,7 +472,7 @@ namespace USBClipboard
 				DebugLogEvents.Write(DBGMsg);
 
 
-				Result = USBDevice.USBDevice.BulkRead(ref RecvData, SizeToRead, ref FormatLength, true);
+				Result = USBDevice.USBDevice.BulkRead(ref RecvData, SizeToRead, ref BytesReceived, true);
 				UserLogEvents.GetTimer();
 				if (!Result)
 				{
@@ -681,16 +681,16 @@ namespace USBClipboard
 						DBGMsg = e.ToString();
 						DebugLogEvents.Write(DBGMsg);
 						USBDevice.ChangeState(USBClipboardDeviceInterface.State.IDLE, "ReceiveClipboard - setting the clipboard failed.");
-						return Strings.RecvDataFailedWithSize + Misc.FormatWithMultipliers(FormatLength, true, false) + Strings.RecvDataFailedSize;
+						return Strings.RecvDataFailedWithSize + Misc.FormatWithMultipliers(BytesReceived, true, false) + Strings.RecvDataFailedSize;
 					}
 				}
 				USBDevice.ChangeState(USBClipboardDeviceInterface.State.IDLE, "ReceiveClipboard - clipboard received and copied." );
 
-				DataLength += FormatLength;
+				DataLength += BytesReceived;
 				LogCopy(RecvFormats.ToArray(), CompletedSize, false);
 				AlertUser = false;
 
-				return Strings.ReceivedWithSize + Misc.FormatWithMultipliers(FormatLength, true, false) + Strings.ReceivedSize;
+				return Strings.ReceivedWithSize + Misc.FormatWithMultipliers(BytesReceived, true, false) + Strings.ReceivedSize;
 			}
 		}
 		/// <summary>

@@ -12,7 +12,7 @@ namespace USBC_Wizard
     {
         private RadioButton     DefaultRadio;               // Default encryption key
         private RadioButton     PasswordRadio;              // Personal Encryption key
-        private Label           InfoLable;                  // Explanation label
+        private Label           InfoLabel;                  // Explanation label
         private TextBox         PasswordText;               // Private Encryption key text
         private TextBox         ConfirmPasswordText;        // Verification of Private Encryption key
         private Label           EnterPassLabel;             // Label for PasswordText
@@ -40,14 +40,14 @@ namespace USBC_Wizard
             DefaultRadio.Checked = true;
             CallerForm.InteriorTextPanel.Controls.Add(DefaultRadio);
 
-            InfoLable = new System.Windows.Forms.Label();
-            InfoLable.Name = "InfoLable";
-            InfoLable.Font = new System.Drawing.Font(CallerForm.FontName, CallerForm.FontSizeSmall, FontStyle.Regular);
-            InfoLable.ForeColor = CallerForm.MainPanelNoteText;
-            InfoLable.Location = new Point(50, 200);
-            InfoLable.AutoSize = true;
-            InfoLable.Visible = true;
-            InfoLable.Enabled = true;
+            InfoLabel = new System.Windows.Forms.Label();
+            InfoLabel.Name = "InfoLabel";
+            InfoLabel.Font = new System.Drawing.Font(CallerForm.FontName, CallerForm.FontSizeSmall, FontStyle.Regular);
+            InfoLabel.ForeColor = CallerForm.MainPanelNoteText;
+            InfoLabel.Location = new Point(50, 200);
+            InfoLabel.AutoSize = true;
+            InfoLabel.Visible = true;
+            InfoLabel.Enabled = true;
 
             // Create a Radio Button, initially not checked, to Select the alternate case wherein user enters their own EncryptionKey
             PasswordRadio = new RadioButton();
@@ -142,7 +142,7 @@ namespace USBC_Wizard
                 ConfirmPassLabel.Enabled = true;
                 PasswordText.Enabled = true;
 
-                InfoLable.Text = "Note:" + Strings.ExplainPassword;
+                InfoLabel.Text = "Note:" + Strings.ExplainPassword;
             }
             else
             {
@@ -153,10 +153,10 @@ namespace USBC_Wizard
                 ConfirmPasswordText.Enabled = false;
                 EnterPassLabel.Enabled = false;
                 ConfirmPassLabel.Enabled = false;
-                InfoLable.Text = "Note:" + Strings.ExplainDefaultKey;
+                InfoLabel.Text = "Note:" + Strings.ExplainDefaultKey;
             }
 
-            CallerForm.InteriorTextPanel.Controls.Add(InfoLable);
+            CallerForm.InteriorTextPanel.Controls.Add(InfoLabel);
 
             // Connect a handler to the Check event for the Encryption key Radio button -- this will show/hide the Key entry
             // panel widgets
@@ -269,14 +269,14 @@ namespace USBC_Wizard
                     CallerForm.Password = "";
                 }
 
-                InfoLable.Text = "Note:" + Strings.ExplainPassword;
+                InfoLabel.Text = "Note:" + Strings.ExplainPassword;
             }
             else
             {
                 CallerForm.UsePassword = false;
                 ConfirmPasswordText.Text = "";
                 PasswordText.Text = "";
-                InfoLable.Text = "Note:" + Strings.ExplainDefaultKey;
+                InfoLabel.Text = "Note:" + Strings.ExplainDefaultKey;
                 WrongPassLen.Hide();
                 ConfirmPasswordText.Enabled = false;
                 PasswordText.Enabled = false;
@@ -317,13 +317,13 @@ namespace USBC_Wizard
         {
             // Remove Radio buttons
             DefaultRadio.Hide();
-            InfoLable.Hide();
+            InfoLabel.Hide();
             PasswordRadio.Hide();
             PasswordText.Hide();
             ConfirmPasswordText.Hide();
             EnterPassLabel.Hide();
             ConfirmPassLabel.Hide();
-            InfoLable.Hide();
+            InfoLabel.Hide();
             WrongPassLen.Hide();
             PassMismatch.Hide();
             ConfirmPasswordText.Enabled = false;
@@ -348,13 +348,13 @@ namespace USBC_Wizard
         {
             DrawBasePage();
             DefaultRadio.Show();
-            InfoLable.Show();
+            InfoLabel.Show();
             PasswordRadio.Show();
             PasswordText.Show();
             ConfirmPasswordText.Show();
             EnterPassLabel.Show();
             ConfirmPassLabel.Show();
-            InfoLable.Show();
+            InfoLabel.Show();
             // Enable the password entry and Next again as the chosen radio button sets them
             PasswordRadio_Changed(PasswordRadio, EventArgs.Empty);
         }

@@ -81,11 +81,11 @@ namespace USBClipboard
 				// can happen if we are in a minimized inspector window
 				if( Explorer.Selection.Count > 0 )
 				{
-					object Mailitem = Explorer.Selection[1];
+					object SelectedItem = Explorer.Selection[1];
 
-					if( Mailitem as Outlook.MailItem != null )
+					if( SelectedItem as Outlook.MailItem != null )
 					{
-						Outlook.MailItem MailItem = Mailitem as Outlook.MailItem;
+						Outlook.MailItem MailItem = SelectedItem as Outlook.MailItem;
 						if( !ClearDirectory(GetTempDirectory()) )
 						{
 							return new byte[] {};

@@ -11,20 +11,20 @@ namespace USBClipboard
 {
     class Misc
     {
-	    public static bool AskAndTeminateCopierProcess(string Caption)
+	    public static bool AskAndTerminateCopierProcess(string Caption)
 	    {
 		    // see if one and only one copy of the USBClipboard application is running
 		    // if there is more than one, ask whether the other copies should be closed
 		    int Entries = 0;
 		
 		    Process ThisProcess = Process.GetCurrentProcess();
-		    Process[] MList = Process.GetProcessesByName("USBC-Copier");
-		    foreach (Process MemberList in MList)
+		    Process[] CopierProcesses = Process.GetProcessesByName("USBC-Copier");
+		    foreach (Process CopierProcess in CopierProcesses)
 		    {
-			    if (MemberList.Id == ThisProcess.Id)
+			    if (CopierProcess.Id == ThisProcess.Id)
 				    Entries++;
 		    }
-		    if (MList.Length > Entries)
+		    if (CopierProcesses.Length > Entries)
 		    {
 			    switch (MessageBox.Show(Strings.StartNewCopier, Caption, MessageBoxButtons.YesNo, MessageBoxIcon.Warning))
 			    {
