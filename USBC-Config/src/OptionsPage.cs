@@ -6,7 +6,7 @@ namespace USBClipboard
 {
     internal class OptionsPage : Page
     {
-        // Controls @Options page.
+        // Controls of the options page.
         private Label MaximumSizeWarningLabel;
         private Label MaximumSizeHelpLabel;
         private Label FeatureWarning;
@@ -14,7 +14,6 @@ namespace USBClipboard
         private TextBox MaximumSize;
         private CheckBox ShowBalloons;
 
-        // @Options page.
         private CheckBox SupportFormatText;
         private CustomTrackBar MaximumSizeSlider;
         private Label SizeWarning;
@@ -24,7 +23,7 @@ namespace USBClipboard
             CallerForm = Caller;
             DrawBasePage();
 
-            // @Options page group for the maximum copy size.
+            // Group for the maximum copy size.
             MaximumSizeGroup = new GroupBox();
             MaximumSizeGroup.Text = Strings.MaximumCopySize;
             MaximumSizeGroup.Font = new Font(CallerForm.FontName, CallerForm.FontSizeSmall, FontStyle.Regular);
@@ -105,7 +104,7 @@ namespace USBClipboard
             MaximumSizeGroup.Controls.Add(FeatureWarning);
             CallerForm.InteriorTextPanel.Controls.Add(MaximumSizeGroup);
 
-            // @Options page options for balloons and text formatting.
+            // Options for balloons and text formatting.
             ShowBalloons = new CheckBox();
             ShowBalloons.Text = Strings.ChoiceShowBalloons;
             ShowBalloons.Font = new Font(CallerForm.FontName, CallerForm.FontSizeSmall, FontStyle.Regular);
@@ -141,7 +140,7 @@ namespace USBClipboard
             SizeWarning.Show();
             CallerForm.InteriorTextPanel.Controls.Add(SizeWarning);
 
-            // Initialise values of @Options page controls from Configuration.
+            // Initialise the values of the controls from Configuration.
 
             MaximumSizeSlider.Minimum = 30;
             MaximumSizeSlider.Maximum = 70;
