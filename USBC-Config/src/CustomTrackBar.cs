@@ -575,7 +575,7 @@ namespace USBClipboard
                     SliderPos = CoreRect.Left + (CoreRect.Width - SliderSize.Width) * (Value - Minimum) / (Maximum - Minimum);
                 }
 
-                SliderRect = new RectangleF(SliderPos, TickPos, SliderSize.Width, (float)SliderSize.Height);
+                SliderRect = new RectangleF(SliderPos, TickPos, SliderSize.Width, SliderSize.Height);
                 DefinedRect = new RectangleF(CoreRect.Left, TickPos + (SliderSize.Height / 2) - (TrackHeight / 2), CoreRect.Width, TrackHeight);
 
                 DrawTrack(EvtArgs.Graphics, DefinedRect);
@@ -637,7 +637,7 @@ namespace USBClipboard
                     SliderPos = CoreRect.Bottom - SliderSize.Height - (CoreRect.Height - SliderSize.Height) * (Value - Minimum) / (Maximum - Minimum);
                 }
 
-                SliderRect = new RectangleF(TickPos, SliderPos, SliderSize.Height, (float)SliderSize.Width);
+                SliderRect = new RectangleF(TickPos, SliderPos, SliderSize.Height, SliderSize.Width);
                 DefinedRect = new RectangleF(TickPos + SliderSize.Height / 2 - TrackHeight / 2, CoreRect.Top, TrackHeight, CoreRect.Height);
 
                 DrawTrack(EvtArgs.Graphics, DefinedRect);

@@ -116,7 +116,6 @@ namespace USBClipboard
             CallerForm.InteriorTextPanel.Controls.Add(ShowBalloons);
 
             SupportFormatText = new CheckBox();
-            SupportFormatText = new CheckBox();
             SupportFormatText.Text = "Include text formatting\n(HTML, RTF)";
             SupportFormatText.Font = new Font(CallerForm.FontName, CallerForm.FontSizeSmall, FontStyle.Regular);
             SupportFormatText.ForeColor = CallerForm.MainPanelText;
@@ -203,11 +202,7 @@ namespace USBClipboard
                 MaximumSizeValue = Misc.StripNonNumerics(ref MaximumSizeText, false);
             } catch (Exception) {
                 // User has entered too high value for maximum limit. Assume infinity.
-                String Text = Strings.MaximumTooLarge;
-                String Title = Strings.OptionsTitle;
-                MessageBoxButtons Buttons = MessageBoxButtons.OK;
-                MessageBoxIcon Icon = MessageBoxIcon.Warning;
-                MessageBox.Show(Text, Title, Buttons, Icon);
+                MessageBox.Show(Strings.MaximumTooLarge, Strings.OptionsTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                 MaximumSizeValue = 0;
             }
@@ -243,7 +238,7 @@ namespace USBClipboard
         {
             int Base = 10;
             int Divisor = 10;
-            CallerForm.Config.CopySizeMaximum = (long)Math.Pow(Base, ((double)MaximumSizeSlider.Value/(double)Divisor));
+            CallerForm.Config.CopySizeMaximum = (long)Math.Pow(Base, ((double)MaximumSizeSlider.Value/Divisor));
 
             GetSliderValue();
 
@@ -283,9 +278,8 @@ namespace USBClipboard
 
             } catch (Exception) {
                 // User has entered too high value for maximum limit.
-                String Text = Strings.MaximumTooLarge;
                 MaximumSizeWarningLabel.ForeColor = CallerForm.SizeWarningTextColor;
-                MaximumSizeWarningLabel.Text = Text;
+                MaximumSizeWarningLabel.Text = Strings.MaximumTooLarge;
                 return;
             }
 

@@ -226,11 +226,8 @@ namespace USBClipboard
          }
         private void OnClicked(Object Sender, EventArgs E)
         {
-            String Text = Strings.CantChangeLeftHalf + CallerForm.BackButton.Text + Strings.CantChangeRightHalf;
-            String Title = Strings.SummaryTitle;
-            MessageBoxButtons Buttons = MessageBoxButtons.OK;
-            MessageBoxIcon Icon = MessageBoxIcon.Warning;
-            MessageBox.Show(Text, Title, Buttons, Icon);
+            MessageBox.Show(Strings.CantChangeLeftHalf + CallerForm.BackButton.Text + Strings.CantChangeRightHalf, Strings.SummaryTitle,
+                MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
     }
 }

@@ -280,7 +280,6 @@ namespace USBC_Wizard
                 WrongPassLen.Hide();
                 ConfirmPasswordText.Enabled = false;
                 PasswordText.Enabled = false;
-                CallerForm.UsePassword = false;
                 // Enable the Next Button - so that when the Wiz gets to this panel, the user can go forward
                 CallerForm.NextButton.Enabled = true;
             }
@@ -323,7 +322,6 @@ namespace USBC_Wizard
             ConfirmPasswordText.Hide();
             EnterPassLabel.Hide();
             ConfirmPassLabel.Hide();
-            InfoLabel.Hide();
             WrongPassLen.Hide();
             PassMismatch.Hide();
             ConfirmPasswordText.Enabled = false;
@@ -354,7 +352,6 @@ namespace USBC_Wizard
             ConfirmPasswordText.Show();
             EnterPassLabel.Show();
             ConfirmPassLabel.Show();
-            InfoLabel.Show();
             // Enable the password entry and Next again as the chosen radio button sets them
             PasswordRadio_Changed(PasswordRadio, EventArgs.Empty);
         }
