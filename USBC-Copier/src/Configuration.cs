@@ -1,8 +1,4 @@
 using System;
-using System.Windows;
-using System.Windows.Forms;
-using System.Xml;
-using System.Security.Cryptography.X509Certificates;
 using Microsoft.Win32;
 
 namespace USBClipboard
@@ -160,14 +156,11 @@ namespace USBClipboard
 			long	MaxSizeTemp	= CopySizeMaximum;
 			for( int i = 0; i < 8; i++ )
 			{
-				Bytes[i]	= (byte) (MaxSizeTemp % (long) 256);
+				Bytes[i]	= (byte) (MaxSizeTemp % 256);
 				MaxSizeTemp	/= 256;
 			}
 
 			Key.SetValue(RegMaxTransferSize, Bytes, RegistryValueKind.Binary);
-
-			// cleanup
-			Bytes = null;
 
 			// balloon stuff
 			Key.SetValue(RegBalloonOnOff, UseBalloonMessages, RegistryValueKind.DWord);

@@ -349,8 +349,7 @@ namespace USBClipboard
             string What = "";
             if (!WaitForState(State.IDLE))
             {
-                byte[] ep = new byte[0];
-                return ep; // Return empty array.
+                return new byte[0]; // Return empty array.
             }
             if (Retry)
             {
@@ -400,8 +399,7 @@ namespace USBClipboard
             string What = "";
             if (!WaitForState(State.IDLE))
             {
-                byte[] ep = new byte[0];
-                return ep; // Return empty array.
+                return new byte[0]; // Return empty array.
             }
             if (Retry)
             {

@@ -109,7 +109,7 @@ namespace USBClipboard
 			Boolean Ret = USBDevice.USBDevice.BulkWrite(ref Header, (UInt32)Header.Length, ref BytesWritten, false);
 
 			DebugString = string.Format("BULK OUT   Clipboard header length={0}, written={1}.",
-				(UInt32)Header.Length, BytesWritten);
+				Header.Length, BytesWritten);
 			DebugLogEvents.Write(DebugString);
 
 			return Ret;
@@ -132,7 +132,6 @@ namespace USBClipboard
 			Byte[] IV = new Byte[Encryption.GetBlockSize()];
 			UInt32 SentSize = 0;
 			Int32 Length = 0;
-			Stopwatch SendStopwatch = new Stopwatch();
 
 			CallerForm.AllowCancel(true);
 			List<ClipboardBuffer> ClipboardBuffers = new List<ClipboardBuffer>();
@@ -147,7 +146,7 @@ namespace USBClipboard
 			// Iterate through the list of formats and copy each of them into the linear buffer.
 			// Format length, format name, data length, data, etc...
 			CallerForm.StatusMessage("Calculating the required buffer size ...");
-			foreach (String FormatLabel in Formats)
+			foreach (String TypeToCopy in Formats)
 			{
 				if (CallerForm.CopyCancelled())
 				{
@@ -155,8 +154,6 @@ namespace USBClipboard
 					return Strings.Cancelled;
 				}
 
-				String TypeToCopy = FormatLabel;
-				
 				if (data.GetDataPresent(TypeToCopy))
 				{
 					Length = ClipboardFormatHandler.GetHandler(TypeToCopy).GetClipboardSize(ref data);
@@ -192,7 +189,7 @@ namespace USBClipboard
 
 			CallerForm.AllowOverride(false);
 			CallerForm.AllowCancel(true);
-			foreach (String FormatLabel in Formats)
+			foreach (String TypeToCopy in Formats)
 			{
 				if (CallerForm.CopyCancelled())
 				{
@@ -200,8 +197,6 @@ namespace USBClipboard
 					return Strings.Cancelled;
 				}
 
-				String TypeToCopy = FormatLabel;
-				
 				if (data.GetDataPresent(TypeToCopy))
 				{
 					FormatData = ClipboardFormatHandler.GetHandler(TypeToCopy).GetClipboard(ref data);
@@ -305,9 +300,6 @@ namespace USBClipboard
 					{
 						return Strings.NoEncryptionKey;
 					}
-					SendStopwatch.Stop();
-					long Duration = SendStopwatch.ElapsedMilliseconds;
-
 					if (Control)
 					{
 						if (USBDevice.SendCopyNotification(EncryptKey.ID))
@@ -337,11 +329,7 @@ namespace USBClipboard
 									DebugLogEvents.Write(DBGMsg);
 
 
-									UInt32 Err1 = (UInt32)Marshal.GetLastWin32Error();
-									
 									Result = USBDevice.USBDevice.BulkWrite(ref SendData, (UInt32)Size, ref SentSize, true);
-
-									UInt32 Err2 = (UInt32)Marshal.GetLastWin32Error();
 
 									SendData = new Byte[0];
 									System.GC.Collect();
@@ -387,7 +375,7 @@ namespace USBClipboard
 		private Boolean ReceiveClipboardHeader( ref UInt32 SizeToRead, ref Byte[] IV)
 		{
 			UInt32 IVLength = System.Convert.ToUInt32(Encryption.GetBlockSize());
-			UInt32 HeaderSize = (UInt32)NOBBackgroundThread.SizeLength + IVLength;
+			UInt32 HeaderSize = NOBBackgroundThread.SizeLength + IVLength;
 			Byte[] Header = new Byte[HeaderSize];
 			UInt32 ExpectedToRead = HeaderSize;
 			UInt32 BytesRead = 0;
@@ -402,7 +390,7 @@ namespace USBClipboard
 
 
 			Msg = string.Format("BULK IN    SizeLength={0}, SizeIV={1}.",
-				(UInt32)NOBBackgroundThread.SizeLength, IVLength);
+				NOBBackgroundThread.SizeLength, IVLength);
 			DebugLogEvents.Write(Msg);
 
 
@@ -416,13 +404,12 @@ namespace USBClipboard
 			}
 			else
 			{
-				SizeToRead = 0;
 				UInt32 UsedSize = 0;
-				SizeToRead = System.Convert.ToUInt32(Misc.GetLength(ref Header, ref UsedSize));
+				SizeToRead = Misc.GetLength(ref Header, ref UsedSize);
 
 				for (UInt32 i = 0; i < IVLength; i++)
 				{
-					IV[i] = System.Convert.ToByte(Header[NOBBackgroundThread.SizeLength + i]);
+					IV[i] = Header[NOBBackgroundThread.SizeLength + i];
 				}
 				return true;
 			}
@@ -439,7 +426,6 @@ namespace USBClipboard
 			Byte[] RecvData;
 			Byte[] IV = new Byte[Encryption.GetBlockSize()];
 			UInt32 BytesReceived = 0;
-			UInt32 DataLength = 0;
 			UInt32 SizeToRead = 0;
 			Boolean Result = false;
 			String DBGMsg = "";
@@ -486,7 +472,6 @@ namespace USBClipboard
 				DBGMsg = string.Format("BULK IN    Data result={0}.", Result);
 				DebugLogEvents.Write(DBGMsg);
 
-				Byte[] SizeBuffer = new Byte[0];
 				DBGMsg = string.Format("BULK IN    Encryption={0}.",
 						CallerForm.Config.Encryption());
 				DebugLogEvents.Write(DBGMsg);
@@ -528,11 +513,11 @@ namespace USBClipboard
 				{
 					MemoryStream memStream = new MemoryStream();
 					UInt32 SizeToWrite = 0;
-					if ((UInt32)RecvData.Length - CurrentPos >= (UInt32)NOBBackgroundThread.SizeLength)
+					if ((UInt32)RecvData.Length - CurrentPos >= NOBBackgroundThread.SizeLength)
 					{
 						SizeToWrite = Misc.GetLength(ref RecvData, ref CurrentPos);
 					}
-					if (SizeToWrite == 0 || SizeToWrite > (UInt32)NOBBackgroundThread.SizeLength * 256 ||
+					if (SizeToWrite == 0 || SizeToWrite > NOBBackgroundThread.SizeLength * 256 ||
 						SizeToWrite > (UInt32)RecvData.Length - CurrentPos)
 					{
 						USBDevice.ChangeState(USBClipboardDeviceInterface.State.IDLE, "ReceiveClipboard data has unexpected format length (" + SizeToWrite.ToString() + ")");
@@ -572,7 +557,7 @@ namespace USBClipboard
 					string decodedName = Encoding.ASCII.GetString(memStream.ToArray());
 					CurrentPos += SizeToWrite;
 					UInt32 LengthToWrite = 0;
-					Boolean LengthValid = (UInt32)RecvData.Length - CurrentPos >= (UInt32)NOBBackgroundThread.SizeLength;
+					Boolean LengthValid = (UInt32)RecvData.Length - CurrentPos >= NOBBackgroundThread.SizeLength;
 					if (LengthValid)
 					{
 						LengthToWrite = Misc.GetLength(ref RecvData, ref CurrentPos);
@@ -686,7 +671,6 @@ namespace USBClipboard
 				}
 				USBDevice.ChangeState(USBClipboardDeviceInterface.State.IDLE, "ReceiveClipboard - clipboard received and copied." );
 
-				DataLength += BytesReceived;
 				LogCopy(RecvFormats.ToArray(), CompletedSize, false);
 				AlertUser = false;
 

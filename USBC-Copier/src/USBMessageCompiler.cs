@@ -12,7 +12,7 @@ namespace USBClipboard
             MESSAGE_DATA
         }
 
-        private USBMessageCompiler.MsgState MessageState;
+        private MsgState MessageState;
         private Byte MessageDataSize;
         private Byte MessageRequiredSize;
         private EventWriter LogEvents;
@@ -81,7 +81,7 @@ namespace USBClipboard
             {
                 if (x < ActiveMessage.GetDataSize())
                 {
-                    ID[x] = Convert.ToByte(ActiveMessage.getData()[x + Offset]);
+                    ID[x] = ActiveMessage.getData()[x + Offset];
                 }
             }
             USBDevice.SetLastID(ID);

@@ -48,7 +48,7 @@ namespace USBClipboard
         /// <returns>Returns false if no error occurred, otherwise returns TRUE.</returns>
         public override bool SetClipboard(ref MemoryStream Stream, ref IDataObject ClipboardData)
         {
-            Image Bitmap = System.Drawing.Image.FromStream(Stream); ;
+            Image Bitmap = System.Drawing.Image.FromStream(Stream);
             ClipboardData.SetData(Name, Bitmap);
             return false;
         }

@@ -24,7 +24,6 @@ namespace USBClipboard
         #region PublicMethods
         public override byte[] GetClipboard(ref IDataObject IData)
         {
-            byte[] Buffer = new byte[0];
             MemoryStream Stream = (MemoryStream)(IData.GetData(Name));
             return Stream.ToArray();
         }

@@ -128,8 +128,7 @@ namespace USBClipboard
             if (FileList.Length == 1) return CommonStart.Substring(0, CommonStart.LastIndexOf('\\')) + "\\";
             foreach (string TempString in FileList)
             {
-                string TempCommonStart = GetCommonStart(TempString, CommonStart);
-                CommonStart = TempCommonStart;
+                CommonStart = GetCommonStart(TempString, CommonStart);
             }
             return CommonStart;
         }
@@ -329,8 +328,8 @@ namespace USBClipboard
                 TempNameSize = 0;
                 for (uint Next = NumBytesForFileSize; Next > 0; Next--)
                 {
-                    TempNameSize *= (int)256;
-                    TempNameSize += (int)Convert.ToByte(Data[TempRead + Next - 1]);
+                    TempNameSize *= 256;
+                    TempNameSize += Data[TempRead + Next - 1];
                 }
                 TempRead += NumBytesForFileSize;
 
@@ -355,8 +354,8 @@ namespace USBClipboard
                 FileSize = 0;
                 for (uint Next = NumBytesForFileSize; Next > 0; Next--)
                 {
-                    FileSize *= (long)256;
-                    FileSize += (long)Convert.ToByte(Data[TempRead + Next - 1]);
+                    FileSize *= 256;
+                    FileSize += Data[TempRead + Next - 1];
                 }
                 TempRead += NumBytesForFileSize;
 
@@ -402,7 +401,7 @@ namespace USBClipboard
         /// <param name="FileList">An output list of all the files that have been created.</param>
         protected FileStream CreateFile(string FileName, ref StringCollection FileList)
         {
-            string DirectoryName = Path.GetTempPath() + "{0F45BB6F-D4B5-43ad-949F-20B56EE4CA6B}";
+            string DirectoryName = Path.GetTempPath() + USBClipboardDeviceInterface.USBCB_INTERFACE_GUID_STRING;
             string Check = "";
             int FirstSlash = 0;
             int SecondSlash = 0;
@@ -480,7 +479,7 @@ namespace USBClipboard
         }
         #endregion
 
-        private readonly string TempDirectory = Path.GetTempPath() + "{0F45BB6F-D4B5-43ad-949F-20B56EE4CA6B}\\";
+        private readonly string TempDirectory = Path.GetTempPath() + USBClipboardDeviceInterface.USBCB_INTERFACE_GUID_STRING + "\\";
         protected List<byte[]> Buffers = new List<byte[]>();
 
         protected MainForm CallerForm = null;

@@ -76,7 +76,7 @@ namespace USBClipboard
 			{
 				// ok, try our luck with MS Outlook, if it runs
 				Outlook.Application  App = (Outlook.Application) Marshal.GetActiveObject("Outlook.Application");
-				Outlook.Explorer     Explorer = (Outlook.Explorer) App.ActiveExplorer();
+				Outlook.Explorer     Explorer = App.ActiveExplorer();
 
 				// can happen if we are in a minimized inspector window
 				if( Explorer.Selection.Count > 0 )

@@ -31,8 +31,6 @@ namespace USBClipboard
 		/// <returns></returns>
 		public override byte[] GetClipboard(ref IDataObject IData)
 		{
-			byte[] Buffer = new byte[0];
-
 			string TextString = ((string[]) IData.GetData(Name))[0];
 			char[] TextChars = TextString.ToCharArray();
 			return Encoding.ASCII.GetBytes(TextChars, 0, TextChars.Length);

@@ -32,9 +32,6 @@ namespace USBClipboard
 		/// <returns></returns>
 		public override byte[] GetClipboard(ref IDataObject IData)
 		{
-
-			byte[] Buffer = new byte[0];
-
 			string Pre = ((string[]) IData.GetData(Name))[0];
 			char[] TextChars = Pre.ToCharArray();
 			return Encoding.Unicode.GetBytes(TextChars, 0, TextChars.Length);
@@ -59,7 +56,7 @@ namespace USBClipboard
 		public override bool SetClipboard(ref MemoryStream Stream, ref IDataObject ClipboardData)
 		{
 			// set to Unicode, as it is Unicode, indeed
-			string TextString = System.Text.Encoding.Unicode.GetString(((MemoryStream) Stream).ToArray());
+			string TextString = System.Text.Encoding.Unicode.GetString(Stream.ToArray());
 
 			ClipboardData.SetData(DataFormats.UnicodeText, TextString);
 			return false;

@@ -202,7 +202,7 @@ namespace USBClipboard
 			}
 
 			// or use oil can (pun intended)
-			ClipboardFormatHandler Handler = (ClipboardFormatHandler) HandlerMap["Unknown"];
+			ClipboardFormatHandler Handler = HandlerMap["Unknown"];
 			Handler.SetFormat(Name);
 			return Handler;
 		}   // GetHandler()

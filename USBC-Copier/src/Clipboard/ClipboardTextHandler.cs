@@ -32,8 +32,6 @@ namespace USBClipboard
 		/// <returns></returns>
 		public override byte[] GetClipboard(ref IDataObject IData)
 		{
-			byte[] Buffer = new byte[0];
-
 			// sadly casting this to a (MemoryStream) can throw a "Object not set to an instance"-exceptiob 
 			// even if ClipboardData.GetData returns data.
 			string TextString = (string) Clipboard.GetDataObject().GetData(Name);
@@ -60,7 +58,7 @@ namespace USBClipboard
 		public override bool SetClipboard(ref MemoryStream Stream, ref IDataObject ClipboardData)
 		{
 			// set to ASCII, as it is ASCII, indeed
-			string TextString = System.Text.Encoding.ASCII.GetString(((MemoryStream) Stream).ToArray());
+			string TextString = System.Text.Encoding.ASCII.GetString(Stream.ToArray());
 
 			ClipboardData.SetData(Name, TextString);
 			return false;

@@ -32,8 +32,6 @@ namespace USBClipboard
 		/// <returns></returns>
 		public override byte[] GetClipboard(ref IDataObject IData)
 		{
-			byte[] Buffer = new byte[0];
-
 			// sadly casting this to a (MemoryStream) can throw a "Object not set to an instance" exception
 			// even if ClipboardData.GetData returns data. Strange enough, but it seems so!
 			string TextString = (string) IData.GetData(Name);
@@ -60,7 +58,7 @@ namespace USBClipboard
 		public override bool SetClipboard(ref MemoryStream Stream, ref IDataObject ClipboardData)
 		{
 			// set to Unicode, as it is Unicode, indeed
-			string TextString = System.Text.Encoding.Unicode.GetString(((MemoryStream) Stream).ToArray());
+			string TextString = System.Text.Encoding.Unicode.GetString(Stream.ToArray());
 
 			ClipboardData.SetData(DataFormats.UnicodeText, TextString);
 			return false;

@@ -179,12 +179,12 @@ namespace USBClipboard
 
             if (CallerForm.Config.ConfiguredEncryptionType == Configuration.EncryptionType.CONFIGURATION_ENCRYPTION_NONE)
             {
-                CallerEncryptIcon.Image = (Image)USBC_BC_Application.Properties.Resources.NoKeysIcon.ToBitmap();
+                CallerEncryptIcon.Image = USBC_BC_Application.Properties.Resources.NoKeysIcon.ToBitmap();
                 CallerEncryptIconTooltip.SetToolTip(CallerEncryptIcon, Strings.DataIsUnencrypted);
             }
             else
             {
-                CallerEncryptIcon.Image = (Image)USBC_BC_Application.Properties.Resources.KeysIcon.ToBitmap();
+                CallerEncryptIcon.Image = USBC_BC_Application.Properties.Resources.KeysIcon.ToBitmap();
                 CallerEncryptIconTooltip.SetToolTip(CallerEncryptIcon, Strings.DataIsEncrypted);
             }
 
