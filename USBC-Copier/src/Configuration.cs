@@ -66,6 +66,10 @@ namespace USBClipboard
 					ConfiguredEncryptionType = EncryptionType.CONFIGURATION_ENCRYPTION_SINGLEKEY;
 				}
 			}
+			if( Key != null )
+			{
+				Key.Close();
+			}
 
 
 			if( RegistryAccess.OpenKey(false, "", ref Key, false) )
@@ -111,6 +115,7 @@ namespace USBClipboard
 						ShareFormatText = true;
 					}
 				}
+				Key.Close();
 			}
 
 			// enforce for now! No restrictions!
@@ -167,6 +172,7 @@ namespace USBClipboard
 
 			// text formatting
 			Key.SetValue(RegSupportTextFormatting, ShareFormatText, RegistryValueKind.DWord);
+			Key.Close();
 
 			return true;
 		}   // Save()

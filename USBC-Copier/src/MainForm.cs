@@ -103,6 +103,7 @@ namespace USBClipboard
                 Key.SetValue(RegID, ID);
             }
             String Password = Key.GetValue(RegPassword) as String;
+            Key.Close();
             if (String.IsNullOrEmpty(Password))
             {
                 Password = Strings.DefaultEncKey;

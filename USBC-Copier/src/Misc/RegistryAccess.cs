@@ -38,6 +38,7 @@ namespace USBClipboard
 		    if (KeyName.Length == 0)
 			    return true; // the root key is created now
 
+		    Key.Close();
 		    Key = RootKey.CreateSubKey(RegKeyName + @"\" + KeyName);
 		    if (Key == null)
 			    return false;
@@ -68,6 +69,7 @@ namespace USBClipboard
 
     		if (KeyName.Length > 0)
     		{
+	    		Key.Close();
 	    		Key = RootKey.OpenSubKey(RegKeyName + @"\" + KeyName, ForWriting);
 		    	if (Key == null)
 			    	return false;
@@ -95,6 +97,7 @@ namespace USBClipboard
 
 		    if (OpenKey(UserKey, KeyName, ref SubKey, false))
 		    {
+			    SubKey.Close();
 			    RootKey.DeleteSubKey(RegKeyName + @"\" + KeyName);
 			    return true; // the registry entry was very much there
 		    }
