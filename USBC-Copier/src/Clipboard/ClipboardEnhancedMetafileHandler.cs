@@ -53,6 +53,7 @@ namespace USBClipboard
                         MemoryStream Stream = new MemoryStream();
                         TheMetafile.Save(Stream, ImageFormat.Png);
                         Buffer = Stream.ToArray();
+                        TheMetafile.Dispose();
                     }
                 }
                 User32.CloseClipboard();

@@ -226,47 +226,52 @@ namespace USBClipboard
             {
                 return false;
             }
-            long FileSize = TheFile.Length;
-            long TotalBufferSize = NumBytesForFileSize + FileNameLength + NumBytesForFileSize + FileSize;
-            int TempBufferLength = TempBuffer.Length;
-
-            // Write the file name length in 8 bytes.            
-            Array.Resize(ref TempBuffer, Convert.ToInt32(TempBufferLength + TotalBufferSize));
-            TempFileSize = FileNameLength;
-
-            // Write name length 8 byte.
-            for (long Next = 0; Next < NumBytesForFileSize; Next++)
+            try
             {
-                TempBuffer[TempBufferLength + Next] = Convert.ToByte(TempFileSize % 256);
-                TempFileSize /= 256;
+                long FileSize = TheFile.Length;
+                long TotalBufferSize = NumBytesForFileSize + FileNameLength + NumBytesForFileSize + FileSize;
+                int TempBufferLength = TempBuffer.Length;
+
+                // Write the file name length in 8 bytes.            
+                Array.Resize(ref TempBuffer, Convert.ToInt32(TempBufferLength + TotalBufferSize));
+                TempFileSize = FileNameLength;
+
+                // Write name length 8 byte.
+                for (long Next = 0; Next < NumBytesForFileSize; Next++)
+                {
+                    TempBuffer[TempBufferLength + Next] = Convert.ToByte(TempFileSize % 256);
+                    TempFileSize /= 256;
+                }
+                TempBufferLength += NumBytesForFileSize;
+
+                for (int Next = 0; Next < FileNameLength; Next++)
+                    TempBuffer[TempBufferLength + Next] = Convert.ToByte(FileNameArray[Next]);
+                TempBufferLength += (int)FileNameLength;
+
+                // Write the data size after the name.
+                TempFileSize = FileSize;
+                for (long Next = 0; Next < NumBytesForFileSize; Next++)
+                {
+                    TempBuffer[TempBufferLength + Next] = Convert.ToByte(TempFileSize % 256);
+                    TempFileSize /= 256;
+                }
+                TempBufferLength += NumBytesForFileSize;
+
+                int Offset = 0;
+                int TempRead = 0;
+
+                // Read the file into the serialized buffer.
+                while (Offset < FileSize)
+                {
+                    TempRead = TheFile.Read(TempBuffer, TempBufferLength + Offset, (int)(FileSize - Offset));
+                    Offset += TempRead;
+                }
             }
-            TempBufferLength += NumBytesForFileSize;
-
-            for (int Next = 0; Next < FileNameLength; Next++)
-                TempBuffer[TempBufferLength + Next] = Convert.ToByte(FileNameArray[Next]);
-            TempBufferLength += (int)FileNameLength;
-
-            // Write the data size after the name.
-            TempFileSize = FileSize;
-            for (long Next = 0; Next < NumBytesForFileSize; Next++)
+            finally
             {
-                TempBuffer[TempBufferLength + Next] = Convert.ToByte(TempFileSize % 256);
-                TempFileSize /= 256;
+                TheFile.Close();
+                TheFile.Dispose();
             }
-            TempBufferLength += NumBytesForFileSize;
-
-            int Offset = 0;
-            int TempRead = 0;
-
-            // Read the file into the serialized buffer.
-            while (Offset < FileSize)
-            {
-                TempRead = TheFile.Read(TempBuffer, TempBufferLength + Offset, (int)(FileSize - Offset));
-                Offset += TempRead;
-            }
-
-            TheFile.Close();
-            TheFile.Dispose();
             Buffers.Add(TempBuffer);
             return true;
         } 
@@ -378,9 +383,10 @@ namespace USBClipboard
                 for (uint Next = 0; Next < FileSize; Next++)
                     Buffer[Next] = Data[TempRead + Next];
 
+                FileStream TheFile = null;
                 try
                 {
-                    FileStream TheFile = CreateFile(Name, ref FileList);
+                    TheFile = CreateFile(Name, ref FileList);
                     TheFile.Write(Data, ResizeOffset, ResizeBufferSize);
                     TheFile.Close();
                     TheFile.Dispose();
@@ -388,6 +394,9 @@ namespace USBClipboard
                 catch (Exception error)
                 {
                     LogEvents.Write("[SaveFileDataAndGetList] Create file or stream failed: " + error);
+                    if (TheFile != null)
+                        TheFile.Dispose();
+                    FileList.Remove(GetTempDirectory() + Name);
                 }
                 TempRead += FileSize;
             }

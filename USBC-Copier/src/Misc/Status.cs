@@ -177,6 +177,7 @@ namespace USBClipboard
                 TrayIcon.ShowBalloonTip(0);
             }
 
+            Image OldImage = CallerEncryptIcon.Image;
             if (CallerForm.Config.ConfiguredEncryptionType == Configuration.EncryptionType.CONFIGURATION_ENCRYPTION_NONE)
             {
                 CallerEncryptIcon.Image = USBC_BC_Application.Properties.Resources.NoKeysIcon.ToBitmap();
@@ -188,6 +189,10 @@ namespace USBClipboard
                 CallerEncryptIconTooltip.SetToolTip(CallerEncryptIcon, Strings.DataIsEncrypted);
             }
 
+            if (OldImage != null)
+                OldImage.Dispose();
+
+            Icon OldIcon = TrayIcon.Icon;
             if (Error == ErrorType.ERROR_ERROR)
                 TrayIcon.Icon = new Icon(USBC_BC_Application.Properties.Resources.USBClipboardIconError, 40, 40);
             else
@@ -195,6 +200,7 @@ namespace USBClipboard
                     TrayIcon.Icon = new Icon(USBC_BC_Application.Properties.Resources.USBClipboardIconWarning, 40, 40);
                 else
                     TrayIcon.Icon = new Icon(USBC_BC_Application.Properties.Resources.USBClipboardIcon, 40, 40);
+            OldIcon.Dispose();
         }
 
         private void WriteProgressText(bool ForceWrite)
@@ -203,7 +209,9 @@ namespace USBClipboard
 			    return;
 		    if ((StatusText.CompareTo(LastDrawnProgressText) != 0) || ForceWrite)
 		    {
-			    CallerGraphics.DrawString(StatusText, new Font(CallerForm.FontName, CallerForm.FontSizeSmall), new SolidBrush(ProgressText), new PointF(4, 3));
+			    using (Font TextFont = new Font(CallerForm.FontName, CallerForm.FontSizeSmall))
+			    using (SolidBrush TextBrush = new SolidBrush(ProgressText))
+				    CallerGraphics.DrawString(StatusText, TextFont, TextBrush, new PointF(4, 3));
 			    LastDrawnProgressText = StatusText;
 		    }
 	    }
@@ -311,6 +319,7 @@ namespace USBClipboard
 			    // draw the tray icon and text, depending only on Value and RangeEnd
                 long Percentage = Convert.ToInt64(ValueNow) * 100 / ProgressEnd;
                 string PercentageText = System.Windows.Forms.Application.ProductName;
+                Icon OldIcon = TrayIcon.Icon;
                 if ((Percentage > 0) && (Percentage < 100))
                 {
                     PercentageText += " " + Convert.ToString(Percentage) + "%";
@@ -328,6 +337,7 @@ namespace USBClipboard
                 else
                     TrayIcon.Icon = new Icon(USBC_BC_Application.Properties.Resources.USBClipboardIcon, 40, 40);
                 TrayIcon.Text = PercentageText;
+                OldIcon.Dispose();
 		    }
 	    }
 	
