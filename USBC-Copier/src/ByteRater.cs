@@ -16,6 +16,7 @@ namespace USBClipboard
             {
                 Bins[Bin] = DefaultRate;
             }
+            TotalWeight = 0;
             for (int Weight = 0; Weight < NumberOfBins; Weight++)
             {
                 Weights[Weight] = Weight;
@@ -47,8 +48,9 @@ namespace USBClipboard
                     Bins[Index % NumberOfBins] = CurrentRate;
             }
 
+            CurrentRate = 0;
             for (int Next = 0; Next < NumberOfBins; Next++)
-                CurrentRate += Weights[Next] * Bins[(Index % NumberOfBins + Next) % NumberOfBins];
+                CurrentRate += Weights[Next] * Bins[(Index % NumberOfBins + Next + 1) % NumberOfBins];
             CurrentRate /= TotalWeight;
 
             if (Index++ < NumberOfBins)

@@ -337,7 +337,10 @@ namespace USBClipboard
                 buffer[x] = 0;
             }
             // Retrieve data.
-            USBDevice.ControlRead(Command, 0, InterfaceNumber, ref buffer, ref Size);
+            if (!USBDevice.ControlRead(Command, 0, InterfaceNumber, ref buffer, ref Size))
+            {
+                return new byte[0];
+            }
             return buffer;
         }
 
@@ -499,7 +502,7 @@ namespace USBClipboard
             }
             else
             {
-                ErrorMessage = " " + ErrorCount.ToString() + Strings.DeviceErrorRejectedPCs;
+                ErrorMessage += " " + ErrorCount.ToString() + Strings.DeviceErrorRejectedPCs;
             }
             return ListOfPCs;
         }

@@ -33,7 +33,7 @@ namespace USBClipboard
 		{
 			string TextString = ((string[]) IData.GetData(Name))[0];
 			char[] TextChars = TextString.ToCharArray();
-			return Encoding.ASCII.GetBytes(TextChars, 0, TextChars.Length);
+			return Encoding.UTF8.GetBytes(TextChars, 0, TextChars.Length);
 		}   // getClipboard()
 
 		public override int GetClipboardSize(ref IDataObject IData)

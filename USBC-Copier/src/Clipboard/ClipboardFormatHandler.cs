@@ -191,6 +191,7 @@ namespace USBClipboard
 			{
 				if( HandlerMap.ContainsKey("Unimplemented") )
 				{
+					HandlerMap["Unimplemented"].SetFormat(Name);
 					return HandlerMap["Unimplemented"];
 				}
 			}

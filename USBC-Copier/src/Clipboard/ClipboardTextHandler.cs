@@ -36,7 +36,7 @@ namespace USBClipboard
 			// even if ClipboardData.GetData returns data.
 			string TextString = (string) Clipboard.GetDataObject().GetData(Name);
 			char[] TextChars = TextString.ToCharArray();
-			return Encoding.ASCII.GetBytes(TextChars, 0, TextChars.Length);
+			return Encoding.UTF8.GetBytes(TextChars, 0, TextChars.Length);
 		}   // GetClipboard()
 
 		/// <summary>
@@ -57,8 +57,8 @@ namespace USBClipboard
 		/// <returns></returns>
 		public override bool SetClipboard(ref MemoryStream Stream, ref IDataObject ClipboardData)
 		{
-			// set to ASCII, as it is ASCII, indeed
-			string TextString = System.Text.Encoding.ASCII.GetString(Stream.ToArray());
+			// the text goes as UTF-8, so that no character is lost
+			string TextString = System.Text.Encoding.UTF8.GetString(Stream.ToArray());
 
 			ClipboardData.SetData(Name, TextString);
 			return false;

@@ -231,7 +231,8 @@ namespace USBClipboard
 					    Factor = -1;
 			    }
 		    }
-		    Result = Convert.ToInt64(Value);
+		    if (Value.Length > 0)
+			    Result = Convert.ToInt64(Value);
 		    if (Factor > 0)
 			    Result *= Factor;
 
@@ -503,8 +504,8 @@ namespace USBClipboard
 	    {
 		    if (IsVista())
 			    return -1; // cannot be read, so we assume unlimited!
-		    PerformanceCounter availableMemory = new PerformanceCounter("Memory", "Available Bytes", true);
-		    return Convert.ToInt64(availableMemory.NextValue());
+		    using (PerformanceCounter availableMemory = new PerformanceCounter("Memory", "Available Bytes", true))
+			    return Convert.ToInt64(availableMemory.NextValue());
 	    }
 
 	    public static T FromByteArray<T>(byte[] bytes) where T : struct
@@ -532,7 +533,7 @@ namespace USBClipboard
 		    {
 			    int objsize = Marshal.SizeOf(typeof(T));
 			    ptr = Marshal.AllocHGlobal(objsize);
-			    Marshal.StructureToPtr(obj, ptr, true);
+			    Marshal.StructureToPtr(obj, ptr, false);
 			    byte[] bytes = new byte[objsize];
 			    Marshal.Copy(ptr, bytes, 0, objsize);
 			    return bytes;
