@@ -75,6 +75,10 @@ namespace USBClipboard
                     ConfiguredEncryptionType = EncryptionType.CONFIGURATION_ENCRYPTION_SINGLEKEY;
                 }
             }
+            if (Key != null)
+            {
+                Key.Close();
+            }
 
             // Check for other registry settings
             if (RegistryAccess.OpenKey(false, "", ref Key, false))
@@ -124,6 +128,7 @@ namespace USBClipboard
                         ShareFormatText = true;
                     }
                 }
+                Key.Close();
             }
 
             // Currently copy limit is left at default
@@ -186,6 +191,7 @@ namespace USBClipboard
             // Save balloon setting
             Key.SetValue(RegBalloonOnOff, UseBalloonMessages, RegistryValueKind.DWord);
             Key.SetValue(RegSupportTextFormatting, ShareFormatText, RegistryValueKind.DWord);
+            Key.Close();
 
 
             // Done

@@ -88,6 +88,10 @@ namespace USBClipboard
                 Password = Saved;
                 OldPassPresent = true;
             }
+            if (Key != null)
+            {
+                Key.Close();
+            }
 
             Pages.Add(new PasswordPage(this));
         }

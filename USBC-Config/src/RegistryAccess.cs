@@ -38,6 +38,7 @@ namespace USBClipboard
                 return true;
             }
 
+            Key.Close();
             Key = rootKey.CreateSubKey(applicationRegistryKey + @"\" + KeyName);
             return (Key != null);
         }
@@ -58,6 +59,7 @@ namespace USBClipboard
             }
             if (KeyName.Length > 0)
             {
+                Key.Close();
                 Key = rootKey.OpenSubKey(applicationRegistryKey + @"\" + KeyName, ForWriting);
                 if (Key == null)
                 {
@@ -79,6 +81,7 @@ namespace USBClipboard
             RegistryKey Key = null;
             if (OpenKey(UserKey, KeyName, ref Key, false))
             {
+                Key.Close();
                 rootKey.DeleteSubKey(applicationRegistryKey + @"\" + KeyName);
                 return true;
             }
