@@ -419,7 +419,7 @@ namespace USBClipboard
             }
             else
             {
-                int LC = (Maximum - Minimum) / LargeChange;
+                int LC = LargeChange;
 
                 switch (TrackerOrientation)
                 {
@@ -539,6 +539,7 @@ namespace USBClipboard
 
             Br = new SolidBrush(BackColor);
             EvtArgs.Graphics.FillRectangle(Br, ClientRectangle);
+            Br.Dispose();
 
             if (TrackerOrientation == Orientation.Horizontal)
             {
@@ -685,15 +686,18 @@ namespace USBClipboard
                 TrackPen = new Pen(TrackDark);
                 TrackPen.Width = TrackHeight + 1;
                 G.DrawLine(TrackPen, DefinedRect.Left - 1, DefinedRect.Top, DefinedRect.Right, DefinedRect.Top);
+                TrackPen.Dispose();
 
                 TrackPen = new Pen(TrackLightLight);
                 TrackPen.Width = TrackHeight;
                 G.DrawLine(TrackPen, DefinedRect.Left, DefinedRect.Top + 1, DefinedRect.Right + 1, DefinedRect.Top + 1);
+                TrackPen.Dispose();
 
 
                 TrackPen = new Pen(TrackNormal);
                 TrackPen.Width = TrackHeight;
                 G.DrawLine(TrackPen, DefinedRect.Left, DefinedRect.Top, DefinedRect.Right, DefinedRect.Top);
+                TrackPen.Dispose();
 
             }
             else
@@ -701,14 +705,17 @@ namespace USBClipboard
                 TrackPen = new Pen(TrackDark);
                 TrackPen.Width = TrackHeight;
                 G.DrawLine(TrackPen, DefinedRect.Left - 1, DefinedRect.Top - 1, DefinedRect.Left - 1, DefinedRect.Bottom);
+                TrackPen.Dispose();
 
                 TrackPen = new Pen(TrackLightLight);
                 TrackPen.Width = TrackHeight;
                 G.DrawLine(TrackPen, DefinedRect.Left + 1, DefinedRect.Top + 1, DefinedRect.Left + 1, DefinedRect.Bottom + 1);
+                TrackPen.Dispose();
 
                 TrackPen = new Pen(TrackNormal);
                 TrackPen.Width = TrackHeight;
                 G.DrawLine(TrackPen, DefinedRect.Left, DefinedRect.Top, DefinedRect.Left, DefinedRect.Bottom);
+                TrackPen.Dispose();
 
             }
         }
@@ -745,6 +752,7 @@ namespace USBClipboard
         new PointF(CentreX - ArrowYDelta , m_SliderRect.Top + Height - ArrowYDelta)
       };
                 G.FillPolygon(Br, Pts);
+                Br.Dispose();
 
                 P = new Pen(SliderLight);
                 P.Width = 0;
@@ -755,6 +763,7 @@ namespace USBClipboard
         new PointF(CentreX ,m_SliderRect.Bottom)
       };
                 G.DrawLines(P, Pts);
+                P.Dispose();
 
 
                 P = new Pen(SliderDark);
@@ -765,6 +774,7 @@ namespace USBClipboard
         new PointF(CentreX ,m_SliderRect.Bottom),
       };
                 G.DrawLines(P, Pts);
+                P.Dispose();
 
 
                 P = new Pen(SliderBlack);
@@ -775,6 +785,7 @@ namespace USBClipboard
         new PointF(CentreX ,m_SliderRect.Bottom)
       };
                 G.DrawLines(P, Pts);
+                P.Dispose();
             }
             else
             {
@@ -792,6 +803,7 @@ namespace USBClipboard
         new PointF(m_SliderRect.Left + Width - ArrowYDelta,CentreX - ArrowYDelta)
       };
                 G.FillPolygon(Br, Pts);
+                Br.Dispose();
 
                 P = new Pen(SliderLight);
                 P.Width = 0;
@@ -802,6 +814,7 @@ namespace USBClipboard
         new PointF(m_SliderRect.Right ,CentreX)
       };
                 G.DrawLines(P, Pts);
+                P.Dispose();
 
                 P = new Pen(SliderDark);
                 P.Width = 0;
@@ -811,6 +824,7 @@ namespace USBClipboard
         new PointF(m_SliderRect.Right - 1,CentreX)
       };
                 G.DrawLines(P, Pts);
+                P.Dispose();
 
                 P = new Pen(SliderBlack);
                 P.Width = 0;
@@ -820,6 +834,7 @@ namespace USBClipboard
         new PointF(m_SliderRect.Right ,CentreX)
       };
                 G.DrawLines(P, Pts);
+                P.Dispose();
 
             }
         }
@@ -836,15 +851,17 @@ namespace USBClipboard
 
             if (Maximum == Minimum)
             {
+                StrFormat.Dispose();
+                Br.Dispose();
                 return;
             }
 
             float Count = Convert.ToSingle((Maximum - Minimum)) / TickFrequency;
-            int TickInterval;
+            float TickInterval;
 
             if (TrackerOrientation == Orientation.Horizontal)
             {
-                TickInterval = Convert.ToInt32(DefinedRect.Width / Count);
+                TickInterval = DefinedRect.Width / Count;
 
                 for (int I = 0; (I <= Count); I++)
                 {
@@ -860,7 +877,7 @@ namespace USBClipboard
             }
             else
             {
-                TickInterval = Convert.ToInt32(DefinedRect.Height / Count);
+                TickInterval = DefinedRect.Height / Count;
 
                 for (int I = 0; (I <= Count); I++)
                 {
@@ -874,6 +891,8 @@ namespace USBClipboard
                     G.DrawString(StrImage, Font, Br, DefinedRect.Left + DefinedRect.Width / 2, DefinedRect.Top, StrFormat);
                 }
             }
+            StrFormat.Dispose();
+            Br.Dispose();
         }
 
         private void DrawTicks(Graphics G, RectangleF DefinedRect)
@@ -882,29 +901,30 @@ namespace USBClipboard
 
             if (Maximum == Minimum)
             {
+                P.Dispose();
                 return;
             }
 
             float Count = Convert.ToSingle(Maximum - Minimum) / TickFrequency;
-            int TickInterval;
+            float TickInterval;
 
             if (TrackerOrientation == Orientation.Horizontal)
             {
-                TickInterval = Convert.ToInt32(DefinedRect.Width / Count);
+                TickInterval = DefinedRect.Width / Count;
 
-                for (int I = 0; (I < Count); I++)
+                for (int I = 0; (I <= Count); I++)
                 {
                     G.DrawLine(P, DefinedRect.Left + TickInterval * I, DefinedRect.Top, DefinedRect.Left + TickInterval * I, DefinedRect.Bottom);
                 }
 
-                if ((Maximum - Minimum) % TickFrequency == 0)
+                if ((Maximum - Minimum) % TickFrequency != 0)
                 {
                     G.DrawLine(P, DefinedRect.Right, DefinedRect.Top, DefinedRect.Right, DefinedRect.Bottom);
                 }
             }
             else
             {
-                TickInterval = Convert.ToInt32(DefinedRect.Height / Count);
+                TickInterval = DefinedRect.Height / Count;
 
                 for (int I = 0; (I <= Count); I++)
                 {
@@ -916,6 +936,7 @@ namespace USBClipboard
                     G.DrawLine(P, DefinedRect.Left, DefinedRect.Top, DefinedRect.Right, DefinedRect.Top);
                 }
             }
+            P.Dispose();
 
         }
 
