@@ -82,9 +82,10 @@ namespace USBClipboard
             }
 
             // Calculate the weighted value of our bins
+            Rate = 0;
             for (int i = 0; i < NumberOfBins; i++)
             {
-                Rate += Weights[i] * Bins[(Index % NumberOfBins + i) % NumberOfBins];
+                Rate += Weights[i] * Bins[(Index % NumberOfBins + i + 1) % NumberOfBins];
             }
             Rate /= TotalWeight;
 

@@ -28,8 +28,7 @@ namespace USBClipboard
             {
                 if (DialogResult.Yes == MessageBox.Show(Strings.StartNewCopier, Caption, MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation))
                 {
-                    TerminateExistingUSBClipboard();
-                    return true;
+                    return TerminateExistingUSBClipboard();
                 }
                 else
                 {
@@ -39,7 +38,7 @@ namespace USBClipboard
             return true;
         }
 
-        private static void TerminateExistingUSBClipboard()
+        private static bool TerminateExistingUSBClipboard()
         {
             try
             {
@@ -53,9 +52,11 @@ namespace USBClipboard
                         System.Threading.Thread.Sleep(1);
                     }
                 }
+                return true;
             }
             catch (Exception e)
             {
+                return false;
             }
         }
 
@@ -226,7 +227,10 @@ namespace USBClipboard
                     }
                 }
             }
-            Result = Convert.ToInt64(Value);
+            if (Value.Length > 0)
+            {
+                Result = Convert.ToInt64(Value);
+            }
             if (Factor > 0)
             {
                 Result *= Factor;
@@ -452,8 +456,10 @@ namespace USBClipboard
             {
                 return -1;
             }
-            PerformanceCounter Counter = new PerformanceCounter("Memory", "Available Bytes", true);
-            return Convert.ToInt64(Counter.NextValue());
+            using (PerformanceCounter Counter = new PerformanceCounter("Memory", "Available Bytes", true))
+            {
+                return Convert.ToInt64(Counter.NextValue());
+            }
         }
 
 
@@ -485,7 +491,7 @@ namespace USBClipboard
             {
                 int size = Marshal.SizeOf(typeof(T));
                 ptr = Marshal.AllocHGlobal(size);
-                Marshal.StructureToPtr(obj, ptr, true);
+                Marshal.StructureToPtr(obj, ptr, false);
                 byte[] bytes = new byte[size];
                 Marshal.Copy(ptr, bytes, 0, size);
                 return bytes;

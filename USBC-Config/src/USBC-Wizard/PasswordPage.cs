@@ -278,6 +278,7 @@ namespace USBC_Wizard
                 PasswordText.Text = "";
                 InfoLabel.Text = "Note:" + Strings.ExplainDefaultKey;
                 WrongPassLen.Hide();
+                PassMismatch.Hide();
                 ConfirmPasswordText.Enabled = false;
                 PasswordText.Enabled = false;
                 // Enable the Next Button - so that when the Wiz gets to this panel, the user can go forward

@@ -30,8 +30,7 @@ namespace USBClipboard
 			    {
 				    case DialogResult.Yes:
 					    // close the currently running copier application
-					    TerminateExistingUSBClipboard();
-					    break;
+					    return TerminateExistingUSBClipboard();
 				    case DialogResult.Cancel:
 				    case DialogResult.No:
 					    return false;
@@ -40,7 +39,7 @@ namespace USBClipboard
 		    return true;
 	    }
 
-	    private static void TerminateExistingUSBClipboard()
+	    private static bool TerminateExistingUSBClipboard()
 	    {
 		    Process CurrentProcess;
 		    Process[] ClosedProcesses;
@@ -57,9 +56,11 @@ namespace USBClipboard
 					    System.Threading.Thread.Sleep(1);
 				    }
 			    }
+			    return true;
 		    }
 		    catch (System.Exception)
 		    {
+			    return false;
 		    }
 	    }
 
